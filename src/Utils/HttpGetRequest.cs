@@ -36,12 +36,12 @@ namespace Melvevan.WeatherRadar.Utils
             {
                 foreach (KeyValuePair<string, object> kvp in parameters)
                 {
+                    if (m_Parameters.Length != 0)
+                    {
+                        m_Parameters.Append("&");
+                    }
                     if (kvp.Key != "ids")
                     {
-                        if (m_Parameters.Length != 0)
-                        {
-                            m_Parameters.Append("&");
-                        }
                         this.m_Parameters.Append(string.Format("{0}={1}", HttpUtility.UrlEncode(kvp.Key), HttpUtility.UrlEncode(kvp.Value.ToString())));
                     }
                     else
