@@ -44,10 +44,8 @@ namespace Melvevan.WeatherRadar.Tests
                 DateTime slot = Phone.NewestSlot();
                 server.Put(Phone.RadarPath(slot), Phone.Gif);
                 MainPage page = Phone.Start();
-                Border border = page.Find<Border>("brdImage");
-                Phone.RunUntil(() => border.Clip != null);
                 Assert.Equal(slot.ToString(), page.Find<TextBlock>("textBlock1").Text);
-                Assert.Equal(new Rect(0, 0, 4, 3), ((RectangleGeometry)border.Clip).Rect);
+                Assert.Equal(new Rect(0, 0, 4, 3), ((RectangleGeometry)page.Find<Border>("brdImage").Clip).Rect);
                 Assert.Equal(Visibility.Collapsed, page.Find<PerformanceProgressBar>("prgRadar").Visibility);
             }
         }
@@ -61,7 +59,6 @@ namespace Melvevan.WeatherRadar.Tests
                 server.Put(Phone.RadarPath(older), Phone.Gif);
                 server.Put(Phone.RadarPath(older.AddMinutes(5)), "不是 GIF");
                 MainPage page = Phone.Start();
-                Phone.RunUntil(() => page.Find<Border>("brdImage").Clip != null);
                 Assert.Equal(older.ToString(), page.Find<TextBlock>("textBlock1").Text);
             }
         }
@@ -90,7 +87,7 @@ namespace Melvevan.WeatherRadar.Tests
                 MainPage page = Phone.Start();
                 StackPanel expert = page.Find<StackPanel>("stpExpert");
                 PerformanceProgressBar progress = page.Find<PerformanceProgressBar>("prgRadar");
-                Phone.RunUntil(() => expert.Children.Count == 1 && page.Find<Border>("brdImage").Clip != null);
+                Phone.RunUntil(() => expert.Children.Count == 1);
                 ApplicationBarMenuItem refresh = (ApplicationBarMenuItem)((ApplicationBar)page.ApplicationBar).Buttons[0];
 
                 server.Put("/index/radar/top.htm", "<p>新</p>");
@@ -114,11 +111,7 @@ namespace Melvevan.WeatherRadar.Tests
                 server.Put(Phone.RadarPath(Phone.NewestSlot()), Phone.Gif);
                 server.Put("/index/radar/top.htm", "<p>段</p>");
                 MainPage page = null;
-                string output = Phone.Offline(() =>
-                {
-                    page = Phone.Start();
-                    Phone.RunUntil(() => page.Find<Border>("brdImage").Clip != null);
-                });
+                string output = Phone.Offline(() => page = Phone.Start());
                 Assert.Contains("天气雷达", output);
                 Assert.Contains("无可用网络连接，请检查后重试", output);
                 Assert.Empty(page.Find<StackPanel>("stpExpert").Children);
@@ -147,7 +140,7 @@ namespace Melvevan.WeatherRadar.Tests
                 server.Put("/index/radar/top.htm", "<div>暂无解读</div>");
                 ExpertViewModel expert = new ExpertViewModel();
                 expert.Refresh();
-                Phone.RunUntil(() => server.Requests.Count == 1);
+                Phone.RunUntil(() => !server.Requests.IsEmpty);
                 Deployment.Current.Dispatcher.Run(TimeSpan.FromMilliseconds(500), TimeSpan.FromSeconds(5));
                 Assert.Null(expert.ExpertContent);
             }

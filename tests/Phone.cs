@@ -7,6 +7,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,11 +25,23 @@ namespace Melvevan.WeatherRadar.Tests
         /// </summary>
         public static readonly byte[] Gif = Convert.FromBase64String("R0lGODlhBAADAIAAAAAAAP///ywAAAAABAADAAACCgRBEARBEARBEAUAOw==");
 
+        /// <summary>
+        /// 像手机那样创建 App，把它的框架导航到 MainPage
+        /// </summary>
         public static MainPage Start()
         {
-            App app = new App();
-            app.RootFrame.Navigate(new Uri("/WeatherRadar/MainPage.xaml", UriKind.Relative));
-            return (MainPage)app.RootFrame.Content;
+            return Navigate(new App().RootFrame);
+        }
+
+        /// <summary>
+        /// 把框架导航到 MainPage，运行 UI 队列直至它加载好雷达图，免得没做完的事留给下一个测试
+        /// </summary>
+        public static MainPage Navigate(PhoneApplicationFrame frame)
+        {
+            frame.Navigate(new Uri("/WeatherRadar/MainPage.xaml", UriKind.Relative));
+            MainPage page = (MainPage)frame.Content;
+            RunUntil(() => page.Find<Border>("brdImage").Clip != null);
+            return page;
         }
 
         public static void RunUntil(Func<bool> done)

@@ -143,9 +143,8 @@ namespace Melvevan.WeatherRadar.Tests
                 server.Put(Phone.RadarPath(Phone.NewestSlot()), Phone.Gif);
                 Phone.Start();
                 PhoneApplicationFrame frame = ((App)Application.Current).RootFrame;
-                frame.Navigate(new Uri("/WeatherRadar/MainPage.xaml", UriKind.Relative));
-                frame.Navigate(new Uri("/WeatherRadar/MainPage.xaml", UriKind.Relative));
-                NavigationService navigation = ((MainPage)frame.Content).NavigationService;
+                Phone.Navigate(frame);
+                NavigationService navigation = Phone.Navigate(frame).NavigationService;
                 Assert.Equal(2, new List<JournalEntry>(navigation.BackStack).Count);
                 navigation.ClearNavigationHisotry();
                 Assert.Empty(navigation.BackStack);
