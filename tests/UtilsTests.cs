@@ -50,6 +50,7 @@ namespace Melvevan.WeatherRadar.Tests
                 Send(HttpHelper.CreateHttpRequest("http://api.test/items", HttpMethod.POST, null, parameters));
                 Send(HttpHelper.CreateHttpRequest("http://api.test/items", HttpMethod.POSTFORM, null,
                     new Dictionary<string, object> { { "city", "北京" } }, new MemoryStream(new byte[] { 0xFF, 0xD8 })));
+                Send(HttpHelper.CreateHttpRequest("http://api.test/items", HttpMethod.GET, null, new Dictionary<string, object> { { "ids", new ulong[0] } }));
 
                 string[] requests = server.Requests.ToArray();
                 string query = "q=%E9%9B%B7+%E8%BE%BE&ids=[7,8]";
@@ -63,11 +64,12 @@ namespace Melvevan.WeatherRadar.Tests
                 Assert.Contains("\r\n\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"city\"\r\n\r\n北京\r\n--" + boundary, requests[3]);
                 Assert.Contains("Content-Type: image/jpeg\r\n\r\n", requests[3]);
                 Assert.EndsWith("\r\n--" + boundary + "--\r\n", requests[3]);
+                Assert.StartsWith("GET http://api.test/items?ids=[] ", requests[4]);
             }
         }
 
         [Fact]
-        public void ErrorResponses_GiveTheJsonError_OrElseTheRawText()
+        public void Errors_GiveTheJsonError_OrElseTheRawText_OrElseTheExceptionWhenNoResponseCame()
         {
             using (TestServer server = new TestServer())
             {
@@ -77,6 +79,8 @@ namespace Melvevan.WeatherRadar.Tests
                 Assert.Equal(("令牌无效", "401"), (error.Message, error.Code));
                 Assert.Equal("服务器忙", Send(HttpHelper.CreateHttpRequest("http://api.test/text")).Error.Message);
             }
+            // 服务器已关闭：连接被拒绝，没有响应
+            Assert.StartsWith("System.Net.WebException", Send(HttpHelper.CreateHttpRequest("http://api.test/text")).Error.Message);
         }
 
         [Fact]

@@ -54,7 +54,10 @@ namespace Melvevan.WeatherRadar.Utils
                             this.m_Parameters.Append(id);
                             this.m_Parameters.Append(",");
                         }
-                        this.m_Parameters.Remove(m_Parameters.Length - 1, 1);
+                        if (ids.Length != 0)
+                        {
+                            this.m_Parameters.Remove(m_Parameters.Length - 1, 1);
+                        }
                         this.m_Parameters.Append("]");
                     }
                 }
@@ -130,6 +133,10 @@ namespace Melvevan.WeatherRadar.Utils
                 {
                     string result = GetStringFromStream(e.Response);
                     CallbackResponseReceived(new ResponseErrorEventArgs(result));
+                }
+                else
+                {
+                    CallbackResponseReceived(new ResponseErrorEventArgs(e.ToString()));
                 }
             }
             catch (Exception e)
