@@ -18,7 +18,7 @@ namespace Melvevan.WeatherRadar.Example
             {
                 app = new App();
                 PhoneApplicationService.Current.RaiseLaunching();
-                app.RootFrame.Navigate(new Uri("/WeatherRadar/MainPage.xaml", UriKind.Relative));
+                app.RootFrame.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
             });
             MainPage page = (MainPage)app.RootFrame.Content;
             string line;

@@ -38,7 +38,7 @@ namespace Melvevan.WeatherRadar.Tests
         /// </summary>
         public static MainPage Navigate(PhoneApplicationFrame frame)
         {
-            frame.Navigate(new Uri("/WeatherRadar/MainPage.xaml", UriKind.Relative));
+            frame.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
             MainPage page = (MainPage)frame.Content;
             RunUntil(() => page.Find<Border>("brdImage").Clip != null);
             return page;
